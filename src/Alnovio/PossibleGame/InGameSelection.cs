@@ -21,7 +21,7 @@ namespace Alnovio.PossibleGame {
 
 		private bool result1, result2;
 
-		private string ENCRYPTION_KEY = "YOUR_ENCRYPTION_KEY";
+		private string ENCRYPTION_KEY = "YOUR_32_CHARACTER_ENCRYPTION_KEY";
 		private int minSponsorCode =  701;
 		private int maxSponsorCode = 705;
 
@@ -281,13 +281,13 @@ namespace Alnovio.PossibleGame {
 		string encryptData(string data){
 			UTF8Encoding encoding = new UTF8Encoding ();
 			RijndaelCrypt rCrypt = new RijndaelCrypt ();
-			return Convert.ToBase64String(rCrypt.EncryptStringToBytes(data, encoding.GetBytes (ENCRYPTION_KEY), encoding.GetBytes ("YOUR_ENCRYPTION_IV")));
+			return Convert.ToBase64String(rCrypt.EncryptStringToBytes(data, encoding.GetBytes (ENCRYPTION_KEY), encoding.GetBytes ("YOUR_32_CHARACTER_INIT_VECTOR_IV")));
 		}
 
 		string decryptData(string data){
 			UTF8Encoding encoding = new UTF8Encoding ();
 			RijndaelCrypt rCrypt = new RijndaelCrypt ();
-			return rCrypt.DecryptStringFromBytes (Convert.FromBase64String (data), encoding.GetBytes (ENCRYPTION_KEY), encoding.GetBytes ("YOUR_ENCRYPTION_IV"));
+			return rCrypt.DecryptStringFromBytes (Convert.FromBase64String (data), encoding.GetBytes (ENCRYPTION_KEY), encoding.GetBytes ("YOUR_32_CHARACTER_INIT_VECTOR_IV"));
 		}
 
 		string cleanStringData(string data){

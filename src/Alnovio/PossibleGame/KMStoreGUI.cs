@@ -101,7 +101,7 @@ namespace Alnovio.PossibleGame {
       bool boolResponse;
       string response = string.Empty;
 
-      private string ENCRYPTION_KEY = "YOUR_ENCRYPTION_KEY";
+      private string ENCRYPTION_KEY = "YOUR_32_CHARACTER_ENCRYPTION_KEY";
 
       List<StoreItemData> costumesList = new List<StoreItemData>();
 
@@ -862,7 +862,7 @@ namespace Alnovio.PossibleGame {
           System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
           RijndaelCrypt rijndael = new RijndaelCrypt();
 
-          return rijndael.DecryptStringFromBytes(Convert.FromBase64String(data), encoding.GetBytes("YOUR_ENCRYPTION_KEY"),encoding.GetBytes("YOUR_ENCRYPTION_IV"));
+          return rijndael.DecryptStringFromBytes(Convert.FromBase64String(data), encoding.GetBytes("YOUR_32_CHARACTER_ENCRYPTION_KEY"),encoding.GetBytes("YOUR_32_CHARACTER_INIT_VECTOR_IV"));
       }
       //--------------------------------------------------------------------------
       // ENCRYPT DATA
@@ -872,7 +872,7 @@ namespace Alnovio.PossibleGame {
           System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
           RijndaelCrypt rijndael = new RijndaelCrypt();
 
-          return Convert.ToBase64String(rijndael.EncryptStringToBytes(data, encoding.GetBytes("YOUR_ENCRYPTION_KEY"),encoding.GetBytes("YOUR_ENCRYPTION_IV")));
+          return Convert.ToBase64String(rijndael.EncryptStringToBytes(data, encoding.GetBytes("YOUR_32_CHARACTER_ENCRYPTION_KEY"),encoding.GetBytes("YOUR_32_CHARACTER_INIT_VECTOR_IV")));
       }
       //--------------------------------------------------------------------------
       // GET COUPON TOTAL COUNT

@@ -14,7 +14,7 @@ namespace Alnovio.PossibleGame{
 		public string buildNumber;
 		public static KM_LocalNotification instance;
 
-		string ENCRYPTION_KEY = "YOUR_32_CHAR_ENCRYPTION_KEY_HERE";
+		string ENCRYPTION_KEY = "YOUR_32_CHARACTER_ENCRYPTION_KEY";
 		string response = string.Empty;
 
 		DateTime expiration= new DateTime(2016,1,9,0,1,0);
@@ -283,13 +283,13 @@ namespace Alnovio.PossibleGame{
 		private string decryptData(string data){
 			UTF8Encoding encoding = new UTF8Encoding ();
 			RijndaelCrypt crypt = new RijndaelCrypt ();
-			return crypt.DecryptStringFromBytes (Convert.FromBase64String (data), encoding.GetBytes (ENCRYPTION_KEY), encoding.GetBytes ("YOUR_32_CHAR_INIT_VECTOR_HERE___"));
+			return crypt.DecryptStringFromBytes (Convert.FromBase64String (data), encoding.GetBytes (ENCRYPTION_KEY), encoding.GetBytes ("YOUR_32_CHARACTER_INIT_VECTOR_IV"));
 		}
 
 		private string encryptData(string data){
 			UTF8Encoding encoding = new UTF8Encoding ();
 			RijndaelCrypt crypt = new RijndaelCrypt ();
-			return Convert.ToBase64String (crypt.EncryptStringToBytes (data, encoding.GetBytes (ENCRYPTION_KEY), encoding.GetBytes ("YOUR_32_CHAR_INIT_VECTOR_HERE___")));
+			return Convert.ToBase64String (crypt.EncryptStringToBytes (data, encoding.GetBytes (ENCRYPTION_KEY), encoding.GetBytes ("YOUR_32_CHARACTER_INIT_VECTOR_IV")));
 		}
 
 		private string entriesTotalCount(){

@@ -1,0 +1,7 @@
+namespace Alnovio.PossibleGame
+{
+	public enum HowToPlayButtons
+	{
+		LevelSelection, Gameplay, Controls
+	}
+}

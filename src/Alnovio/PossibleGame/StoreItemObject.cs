@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Alnovio.PossibleGame
+{
+	public class StoreItemObject : MonoBehaviour
+	{
+		public StoreItemData StoreItemData;
+	}
+}

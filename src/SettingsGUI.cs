@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SettingsGUI : MonoBehaviour {
+
+	public static SettingsGUI instance;
+	public GameObject messagePanel;
+
+	void Awake() {
+		instance = this;
+	}
+}
