@@ -68,7 +68,9 @@ using Facebook.Unity;
 			if (FB.IsInitialized && FB.IsLoggedIn) 
 			{
 				 L.debug("FBInitializer - OnApplicationPause()", "Get Lists");
-				
+				FBGraph.getFriends();
+				FBGraph.getInvitableFriends();
+				FBGraph.getRequests();
 			}
 
 		}

@@ -40,7 +40,7 @@ public class RequestObject : MonoBehaviour {
 	}
 
 	private string displayText(string msg){
-		if(msg.Equals("May I ask for a Christmas ball?")){
+		if(msg.Equals("Please send me Christmas Ball")){
 			buttonText.text = "Send";
 			return requestData.fromName +" needs a Christmas ball!";
 

@@ -47,6 +47,8 @@ namespace GameServer
 		public const string INITIALIZATION_VECTOR = "YOUR_32_CHARACTER_INIT_VECTOR_IV";
 		public const string VersionPath = "TVC/version.json";
 		public const string PackPath = "TVC/TVC.zip";
+		// A friend's picture (GET <id>/picture): missing art is a blank 1x1 PNG.
+		static readonly byte[] BlankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
 
 		// Seedable state; all of it may be changed by the host before or between requests.
 		public Dictionary<string, Account> Accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
@@ -138,7 +140,7 @@ namespace GameServer
 				object answer;
 				lock (this) answer = Answer(context.Request.Url.AbsolutePath.TrimStart('/'), form, context.Request.Headers["Authorization"]);
 				body = answer as byte[];
-				if (body != null) type = "application/zip";
+				if (body != null) type = body == BlankPng ? "image/png" : "application/zip";
 				else body = Encoding.UTF8.GetBytes((string)answer);
 			} catch (Fail fail) {
 				status = fail.Status;
@@ -175,6 +177,7 @@ namespace GameServer
 		{
 			if (path == VersionPath) return Json(new Dictionary<string, object> { { "version", VideoPackVersion } });
 			if (path == PackPath) return VideoPack();
+			if (path.EndsWith("/picture")) return BlankPng;
 			if (path == "v2/oauth/token/request") return TokenRequest(form, authorization);
 			if (!path.StartsWith("api/v1/")) throw new Fail(404, "not_found", "No route for /" + path + ".");
 			if (!tokens.Contains(Field(form, "token"))) throw new Fail(401, "token_invalid", "The access token is invalid.");
