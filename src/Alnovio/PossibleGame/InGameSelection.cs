@@ -19,7 +19,8 @@ namespace Alnovio.PossibleGame {
 
 		}
 
-		private bool result1, result2;
+		// Shared: the Close button reads what the Submit button's date check found.
+		private static bool result1, result2;
 
 		private string ENCRYPTION_KEY = "YOUR_32_CHARACTER_ENCRYPTION_KEY";
 		private int minSponsorCode =  701;
@@ -267,6 +268,7 @@ namespace Alnovio.PossibleGame {
 					result(decryptedMsg);
 					Data.clearEntries ();
 					UserPrefs.UnsubmittedEntries = string.Empty;
+					UserPrefs.UnsubmittedCoupons = "0";
 					GUIManager.Instance.SuccessSubmitScreen.SetActive (true);
 					GUIManager.Instance.submittedEntries.text = " x " + UserPrefs.Entries;
 				}

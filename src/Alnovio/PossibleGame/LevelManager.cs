@@ -6,7 +6,10 @@ namespace Alnovio.PossibleGame
 	{
 		public static LevelManager Instance;
 
-		public bool isTimerStop;
+		/// <summary>
+		/// True while the level runs (no start countdown holds it back); ParallaxOffset scrolls only then.
+		/// </summary>
+		public bool isTimerStop = true;
 		public float Speed = 1f;
 		public int jumpedTime;
 
