@@ -19,8 +19,14 @@ namespace Alnovio.PossibleGame
 
 		public static string LastWeekPromo = string.Empty;
 		public static string EndWeekPromo = string.Empty;
-		public static string LastWeekMsg = string.Empty;
-		public static string EndWeekMsg = string.Empty;
+		static string lastWeekMsg = string.Empty, endWeekMsg = string.Empty;
+
+		/// <summary>
+		/// The reminder messages; until one is set, the one KM_LocalNotification stored (the profile's
+		/// submit sets them only when a promo date does not parse).
+		/// </summary>
+		public static string LastWeekMsg { get{ return lastWeekMsg.Length > 0 ? lastWeekMsg : MSG_BEFORE_END; } set{ lastWeekMsg = value; } }
+		public static string EndWeekMsg { get{ return endWeekMsg.Length > 0 ? endWeekMsg : MSG_END_PROMO; } set{ endWeekMsg = value; } }
 
 		public static int TutorialActivate { get{ return KMPrefs.GetInt("TutorialON"); } set{ KMPrefs.SetInt("TutorialON", value); } }
 	}
