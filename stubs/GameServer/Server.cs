@@ -336,7 +336,7 @@ namespace GameServer
 		{
 			BySession(form);
 			string code = Field(form, "kmcode").Trim();
-			if (code.Length == 0) throw new Fail(400, "validation_error", "The kmcode field is required.");
+			if (!KmCodes.ContainsKey(code)) throw new Fail(400, "validation_error", "The selected kmcode is invalid.");
 			KmCode kmCode = ValidKmCode(code);
 			if (kmCode == null) throw new Fail(400, "kmcode_invalid", "The KM Code is invalid or expired.");
 			return Json(new Dictionary<string, object> { { "code", code }, { "discount", kmCode.Discount }, { "valid_on", kmCode.ValidOn } });

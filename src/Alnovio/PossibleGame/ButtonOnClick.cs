@@ -822,6 +822,7 @@ namespace Alnovio.PossibleGame
 			yield return StartCoroutine(apiCalls.claimKMCode(token, endpoint, kmCode, 
 				(string value) => { responseToken = value; }
 			));
+			UIManagerGameScene.instance.showProgressBar(string.Empty, false);
 			
 			if(responseToken == null) {
 				KMStoreGUI.instance.showMessagePanel("OOOPS", "Server error.");
