@@ -2,37 +2,15 @@ using System.Linq;
 using Alnovio.PossibleGame;
 using Facebook.Unity;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 1-3: the FirstScene's loading bar, configs and notifications, and the Facebook start.</summary>
+/// <summary>Jobs 1-3, on the objects the start builds: the loading bar, configs and notifications, and the Facebook start.</summary>
 public class StartTests : SceneTest
 {
-    static UIManagerRegScene LoadingScreen()
-    {
-        var go = Inactive("UIManager");
-        var ui = go.AddComponent<UIManagerRegScene>();
-        ui.slider = new GameObject("Slider").AddComponent<Slider>();
-        ui.slider.maxValue = 300;
-        ui.slider.onValueChanged.AddListener(value => ui.SliderOnValueChanged());
-        ui.popupMessagePanel = new GameObject("Popup");
-        ui.popupMessagePanel.SetActive(false);
-        ui.popupMessage = new GameObject("Message").AddComponent<Text>();
-        go.SetActive(true);
-        return ui;
-    }
-
-    static void Notifications(string buildNumber)
-    {
-        var go = Inactive("KM_LocalNotification");
-        go.AddComponent<KM_LocalNotification>().buildNumber = buildNumber;
-        go.SetActive(true);
-    }
-
     [Fact]
     public void LoadingBarFillsAndLoadsTheGameScene()
     {
-        var ui = LoadingScreen();
+        var ui = FirstScene.LoadingScreen();
         Run(() => EngineHost.LoadedScene != null);
         Assert.Equal("GameScene", EngineHost.LoadedScene);
         Assert.Equal(300, ui.slider.value);
@@ -42,7 +20,7 @@ public class StartTests : SceneTest
     public void StoredForceUpdateStopsLoadingAndShowsThePopupOnce()
     {
         KMPrefs.SetString("force_update", "true");
-        var ui = LoadingScreen();
+        var ui = FirstScene.LoadingScreen();
         EngineHost.RunFrames(5);
         Assert.True(ui.popupMessagePanel.activeSelf);
         Assert.True(ui.stopLoading);
@@ -55,7 +33,7 @@ public class StartTests : SceneTest
     public void ConfigsThenNotificationsStoreThePromosAndHandTheRestToAndroid()
     {
         Server.Configs["android_latest_version"] = "1";
-        Notifications("1");
+        FirstScene.Notifications("1");
         Run(() => EngineHost.AndroidCalls.Count > 0);
         string call = EngineHost.AndroidCalls.Single();
         Assert.StartsWith("setNotifications([{", call);
@@ -76,7 +54,7 @@ public class StartTests : SceneTest
         Server.Configs["android_latest_version"] = "2";
         try
         {
-            Notifications("1");
+            FirstScene.Notifications("1");
             Run(() => UserPrefs.SessionKey == string.Empty);
             Assert.Equal("FirstScene", EngineHost.LoadedScene);
             Assert.Equal("true", KMPrefs.GetString("force_update"));
