@@ -10,6 +10,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
+using Newtonsoft.Json;
 
 namespace GameServer
 {
@@ -451,19 +452,7 @@ namespace GameServer
 
 		static string Json(object value)
 		{
-			if (value == null) return "null";
-			if (value is string) return "\"" + Regex.Replace((string)value, "[\\\\\"\\x00-\\x1f]", m => "\\u" + ((int)m.Value[0]).ToString("x4")) + "\"";
-			if (value is bool) return (bool)value ? "true" : "false";
-			if (value is int) return value.ToString();
-			if (value is System.Collections.IDictionary) {
-				List<string> members = new List<string>();
-				foreach (System.Collections.DictionaryEntry entry in (System.Collections.IDictionary)value)
-					members.Add(Json(entry.Key.ToString()) + ":" + Json(entry.Value));
-				return "{" + string.Join(",", members) + "}";
-			}
-			List<string> items = new List<string>();
-			foreach (object item in (System.Collections.IEnumerable)value) items.Add(Json(item));
-			return "[" + string.Join(",", items) + "]";
+			return JsonConvert.SerializeObject(value);
 		}
 	}
 }
