@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Alnovio.PossibleGame;
 using GameServer;
 using UnityEngine;
@@ -16,11 +15,7 @@ public class AccountTests : SceneTest
 	public AccountTests()
 	{
 		ui = Inactive("UIManagerGameScene").AddComponent<UIManagerGameScene>();
-		foreach (FieldInfo f in typeof(UIManagerGameScene).GetFields(BindingFlags.Public | BindingFlags.Instance)) {
-			if (f.FieldType == typeof(GameObject)) f.SetValue(ui, Inactive(f.Name));
-			else if (f.FieldType == typeof(Sprite)) f.SetValue(ui, new Sprite { name = f.Name });
-			else if (typeof(Component).IsAssignableFrom(f.FieldType)) f.SetValue(ui, new GameObject(f.Name).AddComponent(f.FieldType));
-		}
+		FillFields(ui);
 		foreach (GameObject tab in new[] { ui.howToPlayImage, ui.levelSelectionBtn, ui.gameplayBtn, ui.controlsBtn }) tab.AddComponent<Image>();
 		ui.progressBar.AddComponent<RectTransform>();
 		ui.regionDropDownEdit.AddOptions(new List<string> { "NCR", "Luzon", "Visayas", "Mindanao" });

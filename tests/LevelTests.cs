@@ -18,9 +18,7 @@ public class LevelTests : SceneTest
 		level = new GameObject("LevelManager").AddComponent<LevelManager>();
 		new GameObject("CollectedEntries").AddComponent<CollectedEntries>();
 		gui = Inactive("GUI").AddComponent<GUIManager>();
-		foreach (var f in typeof(GUIManager).GetFields())
-			if (f.FieldType == typeof(GameObject)) f.SetValue(gui, Inactive(f.Name));
-			else if (!f.IsStatic) f.SetValue(gui, new GameObject(f.Name).AddComponent(f.FieldType));
+		FillFields(gui);
 		gui.levelProceedBtn.SetActive(true);
 		gui.gameObject.SetActive(true);
 		PowerUp.Item1_Activated = PowerUp.FlyingPUActivated = PowerUp.RevivePUActivated = 0;

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Facebook.Unity;
 using UnityEngine;
 using Xunit;
@@ -35,6 +36,18 @@ public abstract class SceneTest : IDisposable
         var go = new GameObject(name);
         go.SetActive(false);
         return go;
+    }
+
+    /// <summary>
+    /// Gives each public field of a scene component an object of its kind, as the scene wires them:
+    /// a hidden object for a GameObject, a sprite named after the field, a new component.
+    /// </summary>
+    protected static void FillFields(object target)
+    {
+        foreach (FieldInfo f in target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            if (f.FieldType == typeof(GameObject)) f.SetValue(target, Inactive(f.Name));
+            else if (f.FieldType == typeof(Sprite)) f.SetValue(target, new Sprite { name = f.Name });
+            else if (typeof(Component).IsAssignableFrom(f.FieldType)) f.SetValue(target, new GameObject(f.Name).AddComponent(f.FieldType));
     }
 
     protected static void Run(Func<bool> condition, float seconds = 15f)
