@@ -61,6 +61,8 @@ public class FormsTests : SceneTest
 	public void PrefsKeepEncryptedValuesAndTheListsComeFromTheServer()
 	{
 		KMPrefs.SetString("email", "ana@example.com");
+		KMPrefs.SetString("address", "Sto. Ni\u00f1o, Para\u00f1aque");
+		Assert.Equal("Sto. Ni\u00f1o, Para\u00f1aque", KMPrefs.GetString("address"));
 		CostumePrefs.CostumeOnePrice = "150";
 		CostumePrefs.CostumeTwoActivated = 1;
 		Assert.False(PlayerPrefs.HasKey("email"));

@@ -21,7 +21,6 @@ public class LevelTests : SceneTest
 		FillFields(gui);
 		gui.levelProceedBtn.SetActive(true);
 		gui.gameObject.SetActive(true);
-		PowerUp.Item1_Activated = PowerUp.FlyingPUActivated = PowerUp.RevivePUActivated = 0;
 	}
 
 	static Collider2D Touch(string tag)
@@ -258,6 +257,10 @@ public class LevelTests : SceneTest
 		Assert.Equal("2", UserPrefs.UnsubmittedCoupons);
 		Assert.Equal(2f, game.Points);
 		Assert.Equal(2, KMPrefs.GetInt("702"));
+
+		new GameObject("Next level").AddComponent<LevelManager>();
+		Contact(Pickup<Coin>(), Touch("Player"));
+		Assert.Equal("3", UserPrefs.UnsubmittedCoupons);
 	}
 
 	[Fact]

@@ -97,6 +97,15 @@ public class MoreLivesTests : SceneTest
 	{
 		Scene();
 		Run(() => gui.downloadTVCCanvas.activeSelf && !gui.videoListCanvas.activeSelf);
+		string pack = gui.url;
+		gui.url = pack.Replace("TVC.zip", "gone.zip");
+		Click("Download");
+		Run(() => gui.popUpWarning.activeSelf);
+		EngineHost.RunFrames(2);
+		Assert.Equal(0, KMPrefs.GetInt("TVC_Version"));
+		Assert.Null(EngineHost.LoadedScene);
+
+		gui.url = pack;
 		Click("Download");
 		Run(() => EngineHost.LoadedScene == "MoreLives");
 
@@ -119,6 +128,11 @@ public class MoreLivesTests : SceneTest
 		Assert.False(Interactable("zonrox"));
 		Assert.True(Interactable("del"));
 		Assert.Equal(1, KMPrefs.GetInt("TotalNumVideo"));
+
+		UnityEngine.SceneManagement.SceneManager.LoadScene("MoreLives");
+		EngineHost.RunFrames(1);
+		ListScene("6");
+		Assert.False(Interactable("zonrox"));
 	}
 
 	[Fact]

@@ -94,7 +94,7 @@ namespace Alnovio.PossibleGame{
 
 			using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(encryptedString))) {
 				using (CryptoStream decStream = new CryptoStream(ms, des.CreateDecryptor(), CryptoStreamMode.Read)) {
-					using (StreamReader sr = new StreamReader(decStream, System.Text.Encoding.ASCII))
+					using (StreamReader sr = new StreamReader(decStream, Encoding.Default))
 						return sr.ReadToEnd();
 				}
 			}

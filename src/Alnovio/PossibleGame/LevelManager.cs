@@ -13,9 +13,13 @@ namespace Alnovio.PossibleGame
 		public float Speed = 1f;
 		public int jumpedTime;
 
+		/// <summary>
+		/// A level starts with the power-ups switched off; the in-game buttons switch them on.
+		/// </summary>
 		void Awake()
 		{
 			Instance = this;
+			PowerUp.Item1_Activated = PowerUp.FlyingPUActivated = PowerUp.RevivePUActivated = 0;
 		}
 	}
 }

@@ -111,6 +111,7 @@ namespace Alnovio.PossibleGame
                 TVCGUI.instance.videoListCanvas.SetActive(true);
                 TVCGUI.instance.downloadTVCCanvas.SetActive(false);
                 TVCGUI.instance.downloadingProgressScreen.SetActive(false);
+                checkAllSponsorVideo();
             }
         }
 
@@ -333,6 +334,7 @@ namespace Alnovio.PossibleGame
             {
                 warningDownloadError();
                 TVCGUI.instance.errorText.text = "Error : " + www.error;
+                yield break;
             }
             if (www.isDone)
             {
