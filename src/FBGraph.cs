@@ -103,7 +103,6 @@ public static class FBGraph
     public static IEnumerator requestApi(System.Action<string> result)
     {
         WWW req = new WWW("https://graph.facebook.com/me/apprequests?access_token=" + AccessToken.CurrentAccessToken.TokenString);
-        yield return req;
 
         // set timeout 30 secs then leave on error
         float elapsedTime = 0.0f;
@@ -121,6 +120,7 @@ public static class FBGraph
         if (!req.isDone)
         {
             L.debug("Connection Failed");
+            req.Dispose();
             result(null);
         }
         else

@@ -16,10 +16,12 @@ public class GraphUtil : ScriptableObject {
 
 		if(www.error!=null){
 			Debug.LogError(www.error);
+			www.Dispose();
 			yield break;
 		}
 
 		callback(www.texture);
+		www.Dispose();
 	}
 
 	public static string deserializePictureURL(object userObject){

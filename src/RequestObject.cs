@@ -35,6 +35,7 @@ public class RequestObject : MonoBehaviour {
 	}
 
 	private void APICallBack(IGraphResult result){
+		if (result.Texture == null) return;
 		picture.sprite = Sprite.Create(result.Texture, new Rect(0f, 0f, result.Texture.width, result.Texture.height), new Vector2(0.5f, 0.5f));
 		
 	}

@@ -124,7 +124,7 @@ public class RijndaelCrypt
 
 						// Read the decrypted bytes from the decrypting stream
 						// and place them in a string.
-						plaintext = srDecrypt.ReadToEnd();
+						plaintext = srDecrypt.ReadToEnd().TrimEnd('\0');
 					}
 				}
 			}

@@ -44,7 +44,7 @@ public class UIClickReceiverFB : MonoBehaviour
        // counts taps rather than completed shares. Offline taps return earlier and log nothing.
        string eventName = "FB Share";
        Dictionary<string, object> eventValues = new Dictionary<string, object>();
-        eventValues.Add("User Device ID", "uuid");
+        eventValues.Add("User Device ID", UserPrefs.DeviceUuid);
         eventValues.Add("User Device", SystemInfo.operatingSystem);
         Analytics.CustomEvent(eventName, eventValues);
     }
@@ -73,7 +73,7 @@ public class UIClickReceiverFB : MonoBehaviour
 
         string eventName = "FB Share";
         Dictionary<string, object> eventValues = new Dictionary<string, object>();
-        eventValues.Add("User Device ID", "uuid");
+        eventValues.Add("User Device ID", UserPrefs.DeviceUuid);
         eventValues.Add("User Device", SystemInfo.operatingSystem);
         Analytics.CustomEvent(eventName, eventValues);
     }
@@ -87,7 +87,7 @@ public class UIClickReceiverFB : MonoBehaviour
 		L.debug("OnLoginComplete");
 		if(FB.IsLoggedIn){
 			L.debug ("User logged in");
-			L.debug ("User logged in", AccessToken.CurrentAccessToken.TokenString);
+			L.debug ("User logged in", AccessToken.CurrentAccessToken.UserId);
 
 		}else{
 			L.debug ("User cancelled login");

@@ -219,6 +219,27 @@ public class AccountTests : SceneTest
 	}
 
 	[Fact]
+	public void SubmitWithoutPromoDatesSendsAndAFailedLoginAgainStopsQuietly()
+	{
+		Account account = Seed(true);
+		LogIn(account);
+		KMPrefs.SetInt("701", 2);
+		Click(ButtonType.SubmitCompareDate);
+		Run(() => account.Entries == 5);
+		WaitForProgress();
+		Assert.False(ui.reminderPopUp.activeSelf);
+
+		UserPrefs.SessionKey = "expired";
+		UserPrefs.Mobile = "09170000000";
+		KMPrefs.SetInt("702", 1);
+		Click(ButtonType.Submit);
+		WaitForProgress();
+		EngineHost.RunFrames(2);
+		Assert.Equal(5, account.Entries);
+		Assert.Equal(1, KMPrefs.GetInt("702"));
+	}
+
+	[Fact]
 	public void LogoutSubmitsAndClearsTheUser()
 	{
 		Account account = Seed(true);

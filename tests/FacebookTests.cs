@@ -112,6 +112,20 @@ public class FacebookTests : SceneTest
 		Assert.Equal(1, invites[0].picture.sprite.texture.width);
 		EngineHost.RunFrames(2);
 		Assert.Null(GameObject.Find("Coroutiner"));
+
+		// A Graph request that a stalled server never answers gives up after 30 s of frame time.
+		var stalled = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		stalled.Start();
+		string redirect = System.Environment.GetEnvironmentVariable("WWW_REDIRECT"), answer = "none";
+		System.Environment.SetEnvironmentVariable("WWW_REDIRECT", "http://127.0.0.1:" + ((System.Net.IPEndPoint)stalled.LocalEndpoint).Port);
+		try
+		{
+			Time.timeScale = 1000f;
+			Coroutiner.StartCoroutine(FBGraph.requestApi(r => answer = r));
+			Run(() => answer != "none", 10f);
+			Assert.Null(answer);
+		}
+		finally { System.Environment.SetEnvironmentVariable("WWW_REDIRECT", redirect); stalled.Stop(); }
 	}
 
 	[Fact]

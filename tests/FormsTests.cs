@@ -72,6 +72,7 @@ public class FormsTests : SceneTest
 		Assert.Equal(0, CostumePrefs.CostumeOneCount);
 		KMPrefs.DeleteKey("email");
 		Assert.False(KMPrefs.HasKey("email"));
+		Assert.False(KMPrefs.GetBool("fromCongrats"));
 
 		Assert.Equal("March 28 - April 03 2016 ", new DateTimeUtility(new DateTime(2016, 3, 28), new DateTime(2016, 4, 3)).getWeeklyRange());
 

@@ -119,10 +119,17 @@ public class MoreLivesTests : SceneTest
 	public void WatchingASponsorAddsALifeAndLocksIt()
 	{
 		ListScene("5");
+		// A video that returns at once (missing or not played) grants nothing.
+		Click("del");
+		EngineHost.RunFrames(2);
+		Assert.Equal("5", UserPrefs.Lives);
+		Assert.True(Interactable("del"));
+
+		EngineHost.MovieSeconds = 30f; // the device holds the game while the video plays
 		Click("zonrox");
 		Run(() => gui.successWatch.activeSelf);
 
-		Assert.Equal("file:///" + Application.persistentDataPath + "/TVC/TVC.zip/TVC/zonrox.mp4", EngineHost.PlayedMovies.Single());
+		Assert.Equal("file:///" + Application.persistentDataPath + "/TVC/TVC.zip/TVC/zonrox.mp4", EngineHost.PlayedMovies.Last());
 		Assert.Equal("6", UserPrefs.Lives);
 		Assert.Equal("x 6", gui.playLife.text);
 		Assert.False(Interactable("zonrox"));
@@ -158,6 +165,7 @@ public class MoreLivesTests : SceneTest
 			GameObject.Find(sponsor).GetComponent<Button>().interactable = false;
 		}
 		KMPrefs.SetInt("TotalNumVideo", 4);
+		EngineHost.MovieSeconds = 15f;
 		Click("mechanics");
 		Run(() => gui.successWatch.activeSelf);
 

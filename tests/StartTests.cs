@@ -33,15 +33,27 @@ public class StartTests : SceneTest
     public void ConfigsThenNotificationsStoreThePromosAndHandTheRestToAndroid()
     {
         Server.Configs["android_latest_version"] = "1";
-        FirstScene.Notifications("1");
-        Run(() => EngineHost.AndroidCalls.Count > 0);
-        string call = EngineHost.AndroidCalls.Single();
-        Assert.StartsWith("setNotifications([{", call);
-        Assert.DoesNotContain("Call to Action 3:", call);
-        Assert.DoesNotContain("End of Promo:", call);
-        Assert.Equal(Server.Notifications[0]["publish_on"], GameConstant.DATE_BEFORE_END);
-        Assert.Equal(Server.Notifications[1]["publish_on"], GameConstant.DATE_PROMO_END);
-        Assert.Equal(Server.Notifications[1]["content"], GameConstant.MSG_END_PROMO);
+        var lastWeek = Server.Notifications[0];
+        Server.Notifications.RemoveAt(0);
+        Server.Notifications.Add(lastWeek); // a promo notification comes last
+        try
+        {
+            FirstScene.Notifications("1");
+            Run(() => EngineHost.AndroidCalls.Count > 0);
+            string call = EngineHost.AndroidCalls.Single();
+            Assert.StartsWith("setNotifications([{", call);
+            Assert.EndsWith("}])", call);
+            Assert.DoesNotContain("Call to Action 3:", call);
+            Assert.DoesNotContain("End of Promo:", call);
+            Assert.Equal(lastWeek["publish_on"], GameConstant.DATE_BEFORE_END);
+            Assert.Equal(Server.Notifications[0]["publish_on"], GameConstant.DATE_PROMO_END);
+            Assert.Equal(Server.Notifications[0]["content"], GameConstant.MSG_END_PROMO);
+        }
+        finally
+        {
+            Server.Notifications.Remove(lastWeek);
+            Server.Notifications.Insert(0, lastWeek);
+        }
     }
 
     [Fact]

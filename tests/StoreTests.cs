@@ -139,13 +139,19 @@ public class StoreTests : SceneTest
 		LogIn(500);
 		string validOn = DateTime.Today.AddDays(5).ToString("yyyy-MM-dd");
 		Server.KmCodes["KM20"] = new KmCode(20, validOn);
+		UserPrefs.UnsubmittedCoupons = "10"; // with no entries, the lives still reach the server
+		UserPrefs.Lives = "3";
 		OpenStore();
+		Assert.Equal(3, account.Lives);
 		Assert.Equal("100 GMA Coupons", store.puCost1.text);
 
 		store.kmCodeInput.text = "KM20";
+		UserPrefs.SessionKey = "stale"; // an expired session logs in again and claims
 		Click(ButtonType.CodeClaim);
+		Run(() => store.successStatsPanel.activeSelf);
 
 		Assert.Equal(20, KMPrefs.GetInt("CodeDiscount"));
+		Assert.Equal("KM20", KMPrefs.GetString("PromoCode"));
 		Assert.Equal(validOn, PowerUp.PromoValidity);
 		Assert.True(store.successStatsPanel.activeSelf);
 		Assert.Equal(new[] { "80 GMA Coupons", "120 GMA Coupons", "160 GMA Coupons" }, new[] { store.puCost1.text, store.puCost2.text, store.puCost3.text });
@@ -162,6 +168,17 @@ public class StoreTests : SceneTest
 		AssertMessage("You do not have enough GMA coupons to exchange. \n Please collect more GMA coupons.", store.error);
 		Assert.Equal(150, account.Coupons);
 		Assert.Equal(0, account.Powerups["PU03"]);
+
+		// A token request that fails (nothing listens at the address) lets go of the store.
+		var nothing = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		nothing.Start();
+		string redirect = Environment.GetEnvironmentVariable("WWW_REDIRECT");
+		Environment.SetEnvironmentVariable("WWW_REDIRECT", "http://127.0.0.1:" + ((System.Net.IPEndPoint)nothing.LocalEndpoint).Port);
+		nothing.Stop();
+		try { Click(ButtonType.Exchange1); }
+		finally { Environment.SetEnvironmentVariable("WWW_REDIRECT", redirect); }
+		Assert.True(ui.popupWarningPanel.activeSelf);
+		Assert.Equal(150, account.Coupons);
 
 		store.kmCodeInput.text = "NOPE";
 		Click(ButtonType.CodeClaim);

@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
@@ -298,7 +299,7 @@ namespace GameServer
 		{
 			Account account = BySession(form);
 			string data;
-			try { data = Decrypt(Field(form, "data")); }
+			try { data = Decrypt(Field(form, "data")); JObject.Parse(data); }
 			catch (Exception) { throw new Fail(400, "validation_error", "The data could not be read."); }
 			account.Coupons += Number(data, "total_coupons", 0);
 			account.Entries += Number(data, "total_entries", 0);

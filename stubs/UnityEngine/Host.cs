@@ -22,6 +22,8 @@ namespace UnityEngine
         public static string LoadedScene;
         public static List<string> OpenedUrls = new List<string>();
         public static List<string> PlayedMovies = new List<string>();
+        // How long a movie plays: the device holds the engine for that long (0, as a missing video).
+        public static float MovieSeconds;
         public static List<string> AndroidCalls = new List<string>();
         public static List<string> AnalyticsEvents = new List<string>();
         public static List<Exception> Errors = new List<Exception>();
@@ -41,6 +43,7 @@ namespace UnityEngine
             LoadedScene = null;
             OpenedUrls = new List<string>();
             PlayedMovies = new List<string>();
+            MovieSeconds = 0;
             AndroidCalls = new List<string>();
             AnalyticsEvents = new List<string>();
             Errors = new List<Exception>();

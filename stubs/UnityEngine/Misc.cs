@@ -263,6 +263,7 @@ namespace UnityEngine
         public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode)
         {
             EngineHost.PlayedMovies.Add(path);
+            System.Threading.Thread.Sleep((int)(EngineHost.MovieSeconds * 1000));
             return true;
         }
     }

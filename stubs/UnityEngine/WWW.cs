@@ -7,13 +7,15 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW
+    public class WWW : IDisposable
     {
         static readonly HttpClient client;
+        readonly CancellationTokenSource cancel = new CancellationTokenSource();
         volatile bool done;
         volatile float received;
         string err;
@@ -35,6 +37,8 @@ namespace UnityEngine
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public string data { get { return text; } }
         public float progress { get { return done ? 1f : received; } }
+        // Aborts a request still running and lets go of its body.
+        public void Dispose() { cancel.Cancel(); body = new byte[0]; }
         public Texture2D texture
         {
             get
@@ -65,14 +69,14 @@ namespace UnityEngine
                     foreach (var h in headers)
                         if (!req.Headers.TryAddWithoutValidation(h.Key, h.Value) && req.Content != null)
                             req.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                using (var resp = await client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead))
+                using (var resp = await client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, cancel.Token))
                 {
                     long length = resp.Content.Headers.ContentLength ?? 0;
                     var ms = new MemoryStream();
                     var stream = await resp.Content.ReadAsStreamAsync();
                     var buf = new byte[16384];
                     int n;
-                    while ((n = await stream.ReadAsync(buf, 0, buf.Length)) > 0)
+                    while ((n = await stream.ReadAsync(buf, 0, buf.Length, cancel.Token)) > 0)
                     {
                         ms.Write(buf, 0, n);
                         if (length > 0) received = (float)ms.Length / length;

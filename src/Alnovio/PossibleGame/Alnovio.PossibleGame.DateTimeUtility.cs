@@ -42,6 +42,7 @@ namespace Alnovio.PossibleGame
 		/// </summary>
 		public string getWeeklyRange()
 		{
+			stringBuilder.Length = 0;
 			stringBuilder.Append( startDate.ToString("MMMM")+" ");
 			stringBuilder.Append( startDate.ToString("dd") +" ");
 			

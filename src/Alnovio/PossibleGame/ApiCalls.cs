@@ -51,6 +51,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -133,6 +134,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -196,6 +198,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -244,6 +247,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -307,6 +311,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -359,6 +364,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -402,6 +408,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -435,6 +442,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -471,6 +479,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -516,6 +525,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -561,6 +571,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -596,6 +607,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -633,6 +645,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -681,6 +694,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -731,6 +745,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -781,6 +796,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -816,6 +832,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}
@@ -862,6 +879,7 @@ namespace Alnovio.PossibleGame{
 			if(!www.isDone)
 			{
 			L.debug("Connection Failed");
+			www.Dispose();
 			result((string)null);
 			yield break;
 			}

@@ -275,7 +275,7 @@ namespace Alnovio.PossibleGame
 		{
 			string eventName = mainMenuEvent;
 			Dictionary<string,object> parameters = new Dictionary<string,object>();
-			parameters.Add("User Device ID", "uuid");
+			parameters.Add("User Device ID", UserPrefs.DeviceUuid);
 			parameters.Add("User Device", SystemInfo.operatingSystem);
 			Analytics.CustomEvent(eventName, parameters);
 		}
@@ -422,6 +422,7 @@ namespace Alnovio.PossibleGame
 				}
 			} else {
 				UIManagerGameScene.instance.showProgressBar(string.Empty, false);
+				if(KMStoreGUI.instance) KMStoreGUI.instance.showProgressBar(false);
 				UIManagerGameScene.instance.showPopupWarningPanel("You are offline. Try:\n*Checking the signal in your area.\n*Turning on Mobile data or Wi-Fi.\n*Turning off airplane mode.");
 			}
 		}
@@ -514,7 +515,7 @@ namespace Alnovio.PossibleGame
 		private void sendLoginAnalytics() {
 			string eventName = "App Log In";
 			Dictionary<string,object> parameters = new Dictionary<string,object>();
-			parameters.Add("User Device ID", "uuid");
+			parameters.Add("User Device ID", UserPrefs.DeviceUuid);
 			Analytics.CustomEvent(eventName, parameters);
 		}
 
@@ -649,7 +650,7 @@ namespace Alnovio.PossibleGame
 		{
 			string eventName = "Verify User";
 			Dictionary<string,object> parameters = new Dictionary<string,object>();
-			parameters.Add("User Device ID", "uuid");
+			parameters.Add("User Device ID", UserPrefs.DeviceUuid);
 			Analytics.CustomEvent(eventName, parameters);
 		}
 
@@ -838,10 +839,15 @@ namespace Alnovio.PossibleGame
 				KMStoreGUI.instance.kmCodeInput.text = string.Empty;
 			}else{
 				if(responseToken.Equals("session_invalid")) {
+					yield return StartCoroutine(login(token, endpoint, loginData(false), false, 
+						(bool value) => { boolResponseToken = value; }
+					));
+					if(boolResponseToken)
+						yield return StartCoroutine(kmCodeClaim(token, endpoint, kmCode));
 				} else {
 					L.debug("RESPONSE VALUE: " + responseToken);
 					JSONNode kmCodeNumbers = JSONNode.Parse(responseToken);
-					KMPrefs.SetString ("PromoCode", kmCodeNumbers["code"].ToString());
+					KMPrefs.SetString ("PromoCode", kmCodeNumbers["code"]);
 					KMPrefs.SetInt("CodeDiscount", kmCodeNumbers["discount"].AsInt);
 					PowerUp.PromoValidity = kmCodeNumbers["valid_on"];
 					KMStoreGUI.instance.successStatsPopUp();
@@ -923,7 +929,7 @@ namespace Alnovio.PossibleGame
 			}
 			else {
 				GameConstant.LastWeekPromo = GameConstant.DATE_BEFORE_END;
-				lastWeek = DateTime.Parse(GameConstant.LastWeekPromo);
+				lastWeek = DateTime.MaxValue;
 				resultLastWeek = DateTime.Now.CompareTo(lastWeek);
 				GameConstant.LastWeekMsg = GameConstant.MSG_BEFORE_END;
 			}
@@ -941,7 +947,7 @@ namespace Alnovio.PossibleGame
 			}
 			else {
 				GameConstant.EndWeekPromo = GameConstant.DATE_PROMO_END;
-				endWeek = DateTime.Parse(GameConstant.EndWeekPromo);
+				endWeek = DateTime.MaxValue;
 				resultEnd = DateTime.Now.CompareTo(endWeek);
 				GameConstant.EndWeekMsg = GameConstant.MSG_END_PROMO;
 			}
@@ -986,11 +992,10 @@ namespace Alnovio.PossibleGame
 					(bool value) => { boolResponseToken = value; }
 				));
 				if(boolResponseToken) {
-					yield return StartCoroutine(submitEntries(token, endpoint, 
-						(string value) => { responseToken = value; }
-					));
+					yield return StartCoroutine(submitEntries(token, endpoint, result));
 				} else {
 					UIManagerGameScene.instance.showProgressBar(string.Empty, false);
+					result(string.Empty);
 				}
 			}else{
 				L.debug("SUBMIT ENTRIES RESPONSE", responseToken);
@@ -1140,7 +1145,7 @@ namespace Alnovio.PossibleGame
 		{
 			string eventName = "App Log out ";
 			Dictionary<string,object> parameters = new Dictionary<string,object>();
-			parameters.Add("User Device ID", "uuid");
+			parameters.Add("User Device ID", UserPrefs.DeviceUuid);
 			Analytics.CustomEvent(eventName, parameters);
 		}
 		#endregion

@@ -186,7 +186,7 @@ namespace Alnovio.PossibleGame {
 				lastWeek = System.DateTime.Now.CompareTo (resultLastWeek);
 			} else {
 				GameConstant.LastWeekPromo = GameConstant.DATE_BEFORE_END;
-				resultLastWeek = DateTime.Parse (GameConstant.LastWeekPromo);
+				resultLastWeek = DateTime.MaxValue;
 				lastWeek = System.DateTime.Now.CompareTo (resultLastWeek);
 			}
 			if (GameConstant.LastWeekMsg.Equals (string.Empty)) {
@@ -202,7 +202,7 @@ namespace Alnovio.PossibleGame {
 				endWeek = System.DateTime.Now.CompareTo (resultEnd);
 			} else {
 				GameConstant.EndWeekPromo = GameConstant.DATE_PROMO_END;
-				resultEnd = DateTime.Parse (GameConstant.EndWeekPromo);
+				resultEnd = DateTime.MaxValue;
 				endWeek = System.DateTime.Now.CompareTo (resultEnd);
 			}
 			if (GameConstant.EndWeekMsg.Equals (string.Empty)) {

@@ -67,6 +67,8 @@ namespace Alnovio.PossibleGame{
 		}
 
 		public static bool GetBool(string key) {
+			if (PlayerPrefs.GetString(EncryptDES(key)) == string.Empty)
+				return false;
 			return bool.Parse(DecryptDES(PlayerPrefs.GetString(EncryptDES(key))));
 		}
 
@@ -87,7 +89,7 @@ namespace Alnovio.PossibleGame{
 		}
 
 		private static string DecryptDES(string encryptedString) {
-			DESCryptoServiceProvider des = new DESCryptoServiceProvider();
+			using (DESCryptoServiceProvider des = new DESCryptoServiceProvider()) {
 			des.Mode = CipherMode.ECB;
 			des.Padding = PaddingMode.PKCS7;
 			des.Key = System.Text.Encoding.ASCII.GetBytes(PRIVATE_KEY);
@@ -98,10 +100,11 @@ namespace Alnovio.PossibleGame{
 						return sr.ReadToEnd();
 				}
 			}
+			}
 		}
 
 		private static string EncryptDES(string plainText) {
-			DESCryptoServiceProvider des = new DESCryptoServiceProvider();
+			using (DESCryptoServiceProvider des = new DESCryptoServiceProvider()) {
 			des.Mode = CipherMode.ECB;
 			des.Padding = PaddingMode.PKCS7;
 			des.Key = System.Text.Encoding.ASCII.GetBytes(PRIVATE_KEY);
@@ -113,6 +116,7 @@ namespace Alnovio.PossibleGame{
 					encStream.FlushFinalBlock();
 					return Convert.ToBase64String(ms.ToArray());
 				}
+			}
 			}
 		}
 	}

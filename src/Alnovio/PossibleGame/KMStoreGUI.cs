@@ -224,6 +224,7 @@ namespace Alnovio.PossibleGame {
         if (show)
         {
             progressBarPanel.SetActive(true);
+            Destroy(progressBarUi);
             progressBarUi = (GameObject)Instantiate(progressBar);
             progressBarUi.transform.SetParent(progressBarPanel.transform, false);
             progressBarUi.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,0);
@@ -495,6 +496,7 @@ namespace Alnovio.PossibleGame {
       private void parseCostumes(string response)
       {
         JSONNode list = JSONNode.Parse(response);
+        costumesList.Clear();
 
         for (int i = 0; i < list.Count; i++)
         {
@@ -797,6 +799,7 @@ namespace Alnovio.PossibleGame {
               builder.Append("\",\"powerups\":{\"PU01\":" + PowerUp.ItemOneCount.ToString()
                                           + ",\"PU02\":" + PowerUp.ItemTwoCount.ToString()
                                           + ",\"PU03\":" + PowerUp.ItemThreeCount.ToString()+ "}");
+              builder.Append(",\"entries\":[0]}");
 
               L.debug("SUBMIT: " + builder.ToString());
 

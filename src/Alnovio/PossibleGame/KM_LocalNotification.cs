@@ -149,10 +149,10 @@ namespace Alnovio.PossibleGame{
 					KMPrefs.SetString("EndOfPromoDate", (string) parsedNotifications [i] ["publish_on"]);
 					L.debug ("End Promo Date" + KMPrefs.GetString("EndOfPromoDate"));
 				}else{
-					notifications.Append(parsedNotifications[i].ToString());
-					if(i != parsedNotifications.Count-1){
+					if(notifications.Length > 1){
 						notifications.Append(",");
 					}
+					notifications.Append(parsedNotifications[i].ToString());
 				}
 			}
 
@@ -236,18 +236,11 @@ namespace Alnovio.PossibleGame{
 				data.Append("\",\"total_coupons\":\"" + UserPrefs.UnsubmittedCoupons);
 				data.Append("\",\"total_entries\":\"" + entriesTotalCount());
 				data.Append("\",\"powerups\":{\"PU01\":" + PowerUp.ItemOneCount.ToString() + ",\"PU02\":" + PowerUp.ItemTwoCount.ToString() + ",\"PU03\":" + PowerUp.ItemThreeCount.ToString() + "}"); 
-				data.Append("\",\"watched_videos\":\"");
-				data.Append("[");
-				data.Append(KMPrefs.GetInt("del") + ",");		
-				data.Append(KMPrefs.GetInt("zonrox") + ",");	
-				data.Append(KMPrefs.GetInt("aji") + ",");	
-				data.Append(KMPrefs.GetInt("sting")+ ",");	
-				data.Append(KMPrefs.GetInt("mechanics") + "]");	
-				data.Append(",\"coupons\":[[");
+				data.Append(",\"coupons\":[[\"");
 				data.Append(DateTime.Now.ToString("yyyy-MM-dd"));
 				data.Append("\",");
 				data.Append(UserPrefs.UnsubmittedCoupons);
-				data.Append("]],");
+				data.Append("]]");
 				data.Append(",\"entries\":[");
 
 				int count = 0;

@@ -72,7 +72,7 @@ namespace Alnovio.PossibleGame
             WWW www = new WWW(TVCGUI.instance.urlUpdate);
             yield return www;
 
-            if (www.isDone)
+            if (www.isDone && www.error == null)
             {
                 L.debug(www.text);
                 var N = JSONNode.Parse(www.text);
@@ -243,7 +243,7 @@ namespace Alnovio.PossibleGame
             string evt = moreLivesEvent;
 
             Dictionary<string, object> parameters = new Dictionary<string, object>();
-            parameters.Add("User Device ID", "uuid");
+            parameters.Add("User Device ID", UserPrefs.DeviceUuid);
             parameters.Add("User Device", SystemInfo.operatingSystem);
             Analytics.CustomEvent(evt, parameters);
         }
@@ -410,9 +410,9 @@ namespace Alnovio.PossibleGame
             KMPrefs.SetString("timespan", span.TotalSeconds.ToString());
             L.debug("TIme Pref1: " + span.TotalSeconds);
 
-            // Only an upper limit is checked. Example: with maxTime 35, 31.4 s grants a life and
-            // 40 s grants nothing.
-            if (span.TotalSeconds <= maxTime)
+            // Only a play between minTime and maxTime counts. Example: with 29 to 35, 31.4 s grants
+            // a life, while 40 s or a video that returns at once grants nothing.
+            if (span.TotalSeconds >= minTime && span.TotalSeconds <= maxTime)
             {
                 KMPrefs.SetString("movieStartTime", string.Empty);
                 int currentLife = int.Parse(UserPrefs.Lives);

@@ -348,8 +348,9 @@ namespace Alnovio.PossibleGame
             setStartingLives();
             checkMusicSFXSetting();
 
-            // Start reads one-shot flags from prefs to pick the opening panel. Each go-to method
-            // that a flag triggers resets its own flag, so the redirect happens only once.
+            // Start reads one-shot flags from prefs to pick the opening panel. The go-to methods
+            // reset the profile and guest flags; the win-more and how-to-play flags stay until
+            // closeAbout or the Menu button reads them to unload the scene, and reset them there.
             if(KMPrefs.GetInt("WinMoreC") == 1)
             {
                 showPopContainerPanel();
