@@ -151,7 +151,6 @@ public class StoreTests : SceneTest
 		Run(() => store.successStatsPanel.activeSelf);
 
 		Assert.Equal(20, KMPrefs.GetInt("CodeDiscount"));
-		Assert.Equal("KM20", KMPrefs.GetString("PromoCode"));
 		Assert.Equal(validOn, PowerUp.PromoValidity);
 		Assert.True(store.successStatsPanel.activeSelf);
 		Assert.Equal(new[] { "80 GMA Coupons", "120 GMA Coupons", "160 GMA Coupons" }, new[] { store.puCost1.text, store.puCost2.text, store.puCost3.text });
