@@ -448,7 +448,7 @@ namespace GameServer
 		static string Decrypt(string base64)
 		{
 			UTF8Encoding encoding = new UTF8Encoding();
-			return new RijndaelCrypt().DecryptStringFromBytes(Convert.FromBase64String(base64), encoding.GetBytes(ENCRYPTION_KEY), encoding.GetBytes(INITIALIZATION_VECTOR)).TrimEnd('\0');
+			return new RijndaelCrypt().DecryptStringFromBytes(Convert.FromBase64String(base64), encoding.GetBytes(ENCRYPTION_KEY), encoding.GetBytes(INITIALIZATION_VECTOR));
 		}
 
 		static string Json(object value)
