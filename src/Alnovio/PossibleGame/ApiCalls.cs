@@ -52,7 +52,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -67,7 +67,7 @@ namespace Alnovio.PossibleGame{
 		    }else{
 		    L.debug("WWW Error: "+www.error);
 		    L.debug("OAUTH Ok!: "+www.text);
-		    result((string)null);
+		    result(null);
 		    }
 		}
 		}
@@ -135,7 +135,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -157,7 +157,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("account_exists")){
 		    result(www.text);
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -199,7 +199,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -217,7 +217,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("kmid_invalid")){
 	        result(www.text);
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -248,7 +248,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -279,7 +279,7 @@ namespace Alnovio.PossibleGame{
 		        result("error");
 	        
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -312,7 +312,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -331,7 +331,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("account_exists")){
 		    result(www.text);
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -365,7 +365,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -381,7 +381,7 @@ namespace Alnovio.PossibleGame{
 	    if(www.text.Equals(string.Empty)){
 		    result(string.Empty);
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -409,7 +409,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -424,7 +424,7 @@ namespace Alnovio.PossibleGame{
 	    if(www.text.Equals(string.Empty)){
 		    result(string.Empty);
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -443,7 +443,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -458,7 +458,7 @@ namespace Alnovio.PossibleGame{
 	    if(www.text.Equals(string.Empty)){
 		    result(string.Empty);
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -480,7 +480,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -497,7 +497,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("session_invalid")){
 	        result("session_invalid");
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -526,7 +526,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -543,7 +543,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("session_invalid")){
 	        result("session_invalid");
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -572,7 +572,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -589,7 +589,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("session_invalid")){
 	        result("session_invalid");
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -608,7 +608,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -625,7 +625,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("session_invalid")){
 	        result("session_invalid");
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -646,7 +646,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -666,7 +666,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("session_invalid")){
 	        result("session_invalid");
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -695,7 +695,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -714,7 +714,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("session_invalid")){
 	        result("session_invalid");
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -746,7 +746,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -765,7 +765,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("session_invalid")){
 	        result("session_invalid");
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -797,7 +797,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -812,7 +812,7 @@ namespace Alnovio.PossibleGame{
 	    if(www.text.Equals(string.Empty)){
 		    result(string.Empty);
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -833,7 +833,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -849,7 +849,7 @@ namespace Alnovio.PossibleGame{
 	    if(www.text.Equals(string.Empty)){
 		    result(string.Empty);
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}
@@ -880,7 +880,7 @@ namespace Alnovio.PossibleGame{
 			{
 			L.debug("Connection Failed");
 			www.Dispose();
-			result((string)null);
+			result(null);
 			yield break;
 			}
 
@@ -897,7 +897,7 @@ namespace Alnovio.PossibleGame{
 		    }else if(Utils.parseJson(www.text,"error").Equals("pincode_invalid")){
 	        result(www.text);
 		    }else{
-		    result((string)null);
+		    result(null);
 		    }
 	    }
 		}

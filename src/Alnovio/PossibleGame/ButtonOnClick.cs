@@ -814,7 +814,7 @@ namespace Alnovio.PossibleGame
 				L.debug("PU: " + i + node[i]["code"].ToString());
 				L.debug("PU: " + i + node[i]["value"].ToString());
 				KMPrefs.SetInt(node[i]["code"], node[i]["value"].AsInt);
-				KMPrefs.SetString((string)node[i]["code"] + "_name", node[i]["name"]);
+				KMPrefs.SetString(node[i]["code"] + "_name", node[i]["name"]);
 			}
 		}
 

@@ -110,7 +110,7 @@ public class HopHop : PlayableCharacter
     void UpdateGroundedStatus()
     {
         // Grounded when any collider on the mask lies within 0.1 units of groundCheckTransform.
-        _grounded = (bool)Physics2D.OverlapCircle(groundCheckTransform.position, 0.1f, groundCheckLayerMask);
+        _grounded = Physics2D.OverlapCircle(groundCheckTransform.position, 0.1f, groundCheckLayerMask);
         CorgiTools.UpdateAnimatorBool(_animator, "Grounded", _grounded);
     }
 

@@ -225,7 +225,7 @@ namespace Alnovio.PossibleGame {
         {
             progressBarPanel.SetActive(true);
             Destroy(progressBarUi);
-            progressBarUi = (GameObject)Instantiate(progressBar);
+            progressBarUi = Instantiate(progressBar);
             progressBarUi.transform.SetParent(progressBarPanel.transform, false);
             progressBarUi.GetComponent<RectTransform>().anchoredPosition = new Vector2(0,0);
         }
@@ -838,7 +838,7 @@ namespace Alnovio.PossibleGame {
                   builder.Append(KMPrefs.GetInt(i.ToString()));
                   builder.Append("]");
 
-                  if ((Int32.Parse(entriesCount().ToString()) > 1) && (forEntryCount < entriesCount()))
+                  if ((entriesCount() > 1) && (forEntryCount < entriesCount()))
                   {
                       builder.Append(",");
                   }

@@ -137,16 +137,16 @@ namespace Alnovio.PossibleGame{
 
 			for (int i = 0; i < parsedNotifications.Count; i++) {
 				L.debug("NOTI",parsedNotifications[i].ToString());
-				if(string.Equals((string) parsedNotifications [i] ["name"], "Call to Action 3:"))
+				if(string.Equals(parsedNotifications [i] ["name"], "Call to Action 3:"))
 				{
-					PlayerPrefs.SetString("LstWeekPromoMsg", (string) parsedNotifications [i] ["content"]);
-					KMPrefs.SetString("LstWeekPromoDate", (string) parsedNotifications [i] ["publish_on"]);
+					PlayerPrefs.SetString("LstWeekPromoMsg", parsedNotifications [i] ["content"]);
+					KMPrefs.SetString("LstWeekPromoDate", parsedNotifications [i] ["publish_on"]);
 					L.debug ("Last Week Promo Date " + PlayerPrefs.GetString ("LstWeekPromoMsg"));
 				} 
-				else if(string.Equals((string) parsedNotifications [i] ["name"], "End of Promo:"))
+				else if(string.Equals(parsedNotifications [i] ["name"], "End of Promo:"))
 				{
-					PlayerPrefs.SetString("EndOfPromoMsg", (string) parsedNotifications [i] ["content"]);
-					KMPrefs.SetString("EndOfPromoDate", (string) parsedNotifications [i] ["publish_on"]);
+					PlayerPrefs.SetString("EndOfPromoMsg", parsedNotifications [i] ["content"]);
+					KMPrefs.SetString("EndOfPromoDate", parsedNotifications [i] ["publish_on"]);
 					L.debug ("End Promo Date" + KMPrefs.GetString("EndOfPromoDate"));
 				}else{
 					if(notifications.Length > 1){
