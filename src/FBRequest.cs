@@ -20,7 +20,6 @@ public static class FBRequest
     {
         List<string> invitableFriends = null;
         string message;
-        string toWhom = string.Empty;
 
         // Append the to whom data
         invitableFriends = getFirstFiftyFriends(FBInitializer.dummyFriendsList);
@@ -124,7 +123,6 @@ public static class FBRequest
     {
         List<string> invitableFriends = null;
         string message;
-        string toWhom = string.Empty;
         
         invitableFriends = getFirstFiftyFriends(FBInitializer.dummyAppFriendsList);
 

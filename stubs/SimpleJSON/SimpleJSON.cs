@@ -48,9 +48,4 @@ namespace SimpleJSON
 
         public override string ToString() { return token == null ? "" : token.ToString(Formatting.None); }
     }
-
-    public static class JSON
-    {
-        public static JSONNode Parse(string aJSON) { return JSONNode.Parse(aJSON); }
-    }
 }

@@ -273,11 +273,10 @@ namespace Alnovio.PossibleGame
 		#region General functions
 		private void sendAnalytics(string mainMenuEvent) 
 		{
-			string eventName = mainMenuEvent;
 			Dictionary<string,object> parameters = new Dictionary<string,object>();
 			parameters.Add("User Device ID", UserPrefs.DeviceUuid);
 			parameters.Add("User Device", SystemInfo.operatingSystem);
-			Analytics.CustomEvent(eventName, parameters);
+			Analytics.CustomEvent(mainMenuEvent, parameters);
 		}
 		#endregion
 
@@ -1167,8 +1166,6 @@ namespace Alnovio.PossibleGame
 		}
 		
 		private void saveLives(String response) {
-			JSONNode node1 = SimpleJSON.JSON.Parse(response);
-			JSONNode node2 = JSONNode.Parse(node1["lives"].ToString());
 			UserPrefs.Lives = Utils.parseJson(response, "lives");
 		}
 

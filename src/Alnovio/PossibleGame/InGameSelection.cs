@@ -241,7 +241,7 @@ namespace Alnovio.PossibleGame {
 				apiCalls = new ApiCalls ();
 				L.debug ("PLAYER DATA: " + getPlayerData ());
 				yield return StartCoroutine (apiCalls.submitEntries(token, endpoint,
-					Sha1Crypt.sha1Encrypt((signature())),
+					Sha1Crypt.sha1Encrypt(signature()),
 					encryptData(getPlayerData()),
 					(value)=> responseToken = value
 				));			
@@ -327,7 +327,6 @@ namespace Alnovio.PossibleGame {
 			int highestLevel = PlayerPrefs.GetInt ("json");
 			string currentDateTime = System.DateTime.Now.ToString ("yyyy-MM-dd");
 			StringBuilder sb = new StringBuilder ();
-			int total_entries = int.Parse( entriesTotalCount());
 			sb.Append(
 				"{\"highest_level\":\"" + highestLevel.ToString() + 
 				"\",\"current_lives\":\"" + KMPrefs.GetString("lives") +

@@ -593,8 +593,7 @@ namespace Alnovio.PossibleGame {
           {
             // GET TODAYS DATE AND COMPARE PROMO VALIDITY
             DateTime promoFormat;
-            string _promoValidity = PowerUp.PromoValidity;
-            promoFormat = DateTime.ParseExact(_promoValidity, "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            promoFormat = DateTime.ParseExact(PowerUp.PromoValidity, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 
             int result = DateTime.Now.CompareTo(promoFormat);
 

@@ -86,8 +86,7 @@ namespace Alnovio.PossibleGame
 
         private int getTVCVersion()
         {
-            int version = KMPrefs.GetInt("TVC_VersionOnline");
-            return version;
+            return KMPrefs.GetInt("TVC_VersionOnline");
         }
         /// <summary>
         /// Stored version lower shows the download canvas; equal shows the video list. When the
@@ -240,12 +239,10 @@ namespace Alnovio.PossibleGame
 
         void SendAnalytics(string moreLivesEvent)
         {
-            string evt = moreLivesEvent;
-
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters.Add("User Device ID", UserPrefs.DeviceUuid);
             parameters.Add("User Device", SystemInfo.operatingSystem);
-            Analytics.CustomEvent(evt, parameters);
+            Analytics.CustomEvent(moreLivesEvent, parameters);
         }
 
         /// <summary>
@@ -376,11 +373,7 @@ namespace Alnovio.PossibleGame
                 KMPrefs.SetString("movieStartTime", startTime.ToString());
             }
 
-            int m = minSec;
-            int m2 = maxSec;
-            float end = endFrame;
-            bool pop = isPOP;
-            yield return StartCoroutine(PlayVideo(vidTitle, m, m2, end, pop));
+            yield return StartCoroutine(PlayVideo(vidTitle, minSec, maxSec, endFrame, isPOP));
 
         }
 
