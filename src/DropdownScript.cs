@@ -5,7 +5,7 @@ public class DropdownScript: MonoBehaviour, IPointerEnterHandler,IPointerExitHan
 
 	private RectTransform container;
 	private RectTransform background;
-	private GameObject temp;
+	private GameObject image;
 	private bool isOpen;
 
 	const string CONTAINER = "Container";
@@ -17,7 +17,7 @@ public class DropdownScript: MonoBehaviour, IPointerEnterHandler,IPointerExitHan
 		// Expects children named "Container" and "Image". If either is missing, this throws.
 		container = transform.FindChild(CONTAINER).GetComponent<RectTransform>();
 		background = transform.FindChild(IMAGE).GetComponent<RectTransform>();
-		temp = transform.FindChild(IMAGE).gameObject;
+		image = transform.FindChild(IMAGE).gameObject;
 		isOpen = false;
 	}
 	
@@ -26,17 +26,17 @@ public class DropdownScript: MonoBehaviour, IPointerEnterHandler,IPointerExitHan
 
 		openDropDown(container);
 		// The image shows or hides at once, while the container scale keeps easing.
-		temp.SetActive(isOpen);
+		image.SetActive(isOpen);
 	}
 
 	//	SMOOTH OPEN
 	private void openDropDown(RectTransform obj)
 	{
-		var go = obj.localScale;
+		var scale = obj.localScale;
 		// t = deltaTime * 24 is about 0.4 at 60 fps, so each frame closes roughly 40% of the
 		// remaining gap. Below 24 fps, t reaches 1 and the scale snaps.
-		go.y = Mathf.Lerp(go.y,isOpen ? 1:0 ,Time.deltaTime * 24);
-		obj.localScale = go;
+		scale.y = Mathf.Lerp(scale.y,isOpen ? 1:0 ,Time.deltaTime * 24);
+		obj.localScale = scale;
 	}
 
 

@@ -55,11 +55,11 @@ public class FriendObject : MonoBehaviour {
 		}
 	}
 
-	public void removeFromList(bool remove){
+	public void removeFromList(bool isChecked){
 		
 		if(transform.parent.name.Equals("Invite")){
 			L.debug("removeFromList() Invite",FBInitializer.dummyFriendsList.Count);
-			if(remove)
+			if(isChecked)
 				FBInitializer.dummyFriendsList.Add(friendData);
 			else
 				FBInitializer.dummyFriendsList.Remove(friendData);
@@ -67,7 +67,7 @@ public class FriendObject : MonoBehaviour {
 			L.debug("removeFromList() Invite",FBInitializer.dummyFriendsList.Count);
 		}else{
 			L.debug("removeFromList() Ask",FBInitializer.dummyAppFriendsList.Count);
-			if(remove)
+			if(isChecked)
 				FBInitializer.dummyAppFriendsList.Add(friendData);
 			else
 				FBInitializer.dummyAppFriendsList.Remove(friendData);

@@ -23,8 +23,8 @@ namespace Alnovio.PossibleGame
 		private String mEndpoint;
 		private Boolean boolResponseToken;
 
-		private bool result1;
-		private bool result2;
+		private bool lastWeekDateParsed;
+		private bool promoEndDateParsed;
 
 		void Awake()
 		{
@@ -920,10 +920,10 @@ namespace Alnovio.PossibleGame
 		#region SUBMIT ENTRIES AND LOGOUT
 		private void comparePromoDates() {
 			DateTime lastWeek;
-			result1 = DateTime.TryParse(GameConstant.DATE_BEFORE_END, out lastWeek);
+			lastWeekDateParsed = DateTime.TryParse(GameConstant.DATE_BEFORE_END, out lastWeek);
 			
 			int resultLastWeek;
-			if(result1) {
+			if(lastWeekDateParsed) {
 				resultLastWeek = DateTime.Now.CompareTo(lastWeek);
 			}
 			else {
@@ -938,10 +938,10 @@ namespace Alnovio.PossibleGame
 			L.debug("last week : " + DateTime.Now.ToString());
 
 			DateTime endWeek;
-			result2 = DateTime.TryParse(GameConstant.DATE_PROMO_END, out endWeek);
+			promoEndDateParsed = DateTime.TryParse(GameConstant.DATE_PROMO_END, out endWeek);
 			
 			int resultEnd;
-			if(result2) {
+			if(promoEndDateParsed) {
 				resultEnd = DateTime.Now.CompareTo(endWeek);
 			}
 			else {

@@ -7,7 +7,7 @@ public class FinishLevelTrigger : MonoBehaviour {
 	void OnTriggerEnter2D(Collider2D coll)
 	{
 
-            int json = PlayerPrefs.GetInt("json");
+            int level = PlayerPrefs.GetInt("json");
         L.debug(this.GetType().Name, "OnTriggerEnter2D()");
 		// Either tag finishes the level.
 		if (coll.gameObject.tag == "Player" || coll.gameObject.tag == "SuperTobz") {
@@ -18,7 +18,7 @@ public class FinishLevelTrigger : MonoBehaviour {
             PlayerPrefs.Save();
             GUIManager.Instance.ShowTrivia(true);
 
-                Data.SaveData(json, true, 3);
+                Data.SaveData(level, true, 3);
 
                 CollectedEntries collEntries = FindObjectOfType<CollectedEntries>();
                 Data.entriesTotal();

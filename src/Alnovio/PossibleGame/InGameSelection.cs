@@ -20,7 +20,7 @@ namespace Alnovio.PossibleGame {
 		}
 
 		// Shared: the Close button reads what the Submit button's date check found.
-		private static bool result1, result2;
+		private static bool lastWeekDateParsed, promoEndDateParsed;
 
 		private string ENCRYPTION_KEY = "YOUR_32_CHARACTER_ENCRYPTION_KEY";
 		private int minSponsorCode =  701;
@@ -93,7 +93,7 @@ namespace Alnovio.PossibleGame {
 					GUIManager.Instance.GameOverScreen.SetActive (true);
 					KMPrefs.SetBool ("fromGG", false);
 				}
-				if (result1 || result2) {	
+				if (lastWeekDateParsed || promoEndDateParsed) {	
 					GUIManager.Instance.reminderPopUp.SetActive (false);
 				}
 				GUIManager.Instance.errorPopUp.SetActive (false);
@@ -180,9 +180,9 @@ namespace Alnovio.PossibleGame {
 
 		private void comparePromoWithSubmitDate(){
 			DateTime resultLastWeek;
-			result1 = DateTime.TryParse (GameConstant.DATE_BEFORE_END, out resultLastWeek);	
+			lastWeekDateParsed = DateTime.TryParse (GameConstant.DATE_BEFORE_END, out resultLastWeek);	
 			int lastWeek;
-			if (result1) {
+			if (lastWeekDateParsed) {
 				lastWeek = System.DateTime.Now.CompareTo (resultLastWeek);
 			} else {
 				GameConstant.LastWeekPromo = GameConstant.DATE_BEFORE_END;
@@ -196,9 +196,9 @@ namespace Alnovio.PossibleGame {
 			L.debug ("last week : " + System.DateTime.Now.ToString ());
 
 			DateTime resultEnd;
-			result2 = DateTime.TryParse (GameConstant.DATE_PROMO_END, out resultEnd);
+			promoEndDateParsed = DateTime.TryParse (GameConstant.DATE_PROMO_END, out resultEnd);
 			int endWeek;
-			if (result2) {
+			if (promoEndDateParsed) {
 				endWeek = System.DateTime.Now.CompareTo (resultEnd);
 			} else {
 				GameConstant.EndWeekPromo = GameConstant.DATE_PROMO_END;

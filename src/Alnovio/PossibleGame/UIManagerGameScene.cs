@@ -387,11 +387,11 @@ namespace Alnovio.PossibleGame
         /// </summary>
         private void setStartingLives()
         {
-            int rStartingLif;
-            bool hasRemainingLives = int.TryParse(KMPrefs.GetString("lives"), out rStartingLif);
-            // rStartingLif is 0 whenever the parse fails, so this log shows 0 for a missing or
+            int storedLives;
+            bool hasRemainingLives = int.TryParse(KMPrefs.GetString("lives"), out storedLives);
+            // storedLives is 0 whenever the parse fails, so this log shows 0 for a missing or
             // non-numeric value.
-            L.debug("LIFE COUNT: "+rStartingLif);
+            L.debug("LIFE COUNT: "+storedLives);
             appVersion.text = version;
             if(!hasRemainingLives)
             {
@@ -727,8 +727,8 @@ namespace Alnovio.PossibleGame
 
         private bool hasDeviceLives()
         {
-            int rStartingLif;
-            bool hasRemainingLives = int.TryParse(KMPrefs.GetString("lives"), out rStartingLif);
+            int storedLives;
+            bool hasRemainingLives = int.TryParse(KMPrefs.GetString("lives"), out storedLives);
             L.debug("HAS DEVICE LIVES", hasRemainingLives);
             return hasRemainingLives;
         }
