@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 4-11: the GameScene's account screens, clicked through ButtonOnClick against the game server stand-in.
+// The GameScene's account screens, clicked through ButtonOnClick against the game server stand-in.
 public class AccountTests : SceneTest
 {
 	readonly UIManagerGameScene ui;

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 24-27: the Facebook panels on the Facebook stand-in, with a graph each test seeds.
+// The Facebook panels on the Facebook stand-in, with a graph each test seeds.
 public class FacebookTests : SceneTest
 {
 	const string Ask = "Please send me Christmas Ball";

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 28-29: the form helpers, the encrypted prefs, the weekly range and the two list calls.
+// The form helpers, the encrypted prefs, the weekly range and the two list calls.
 public class FormsTests : SceneTest
 {
 	static InputField Field(string name)

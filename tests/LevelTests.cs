@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using Tap = Alnovio.PossibleGame.InGameSelection.TapType;
 
-// The level's jobs: hopping, pickups, finish, scrolling and the in-game buttons.
+// The level: hopping, pickups, finish, scrolling and the in-game buttons.
 public class LevelTests : SceneTest
 {
 	GameManager game;

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 21-23: the more-lives screen (TVCGUI, LoadTVCActual.OnClick by click) against the pack the server serves.
+// The more-lives screen (TVCGUI, LoadTVCActual.OnClick by click) against the pack the server serves.
 public class MoreLivesTests : SceneTest
 {
 	static readonly string[] SPONSORS = { "del", "zonrox", "aji", "sting", "mechanics" };

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The rules that the missing project classes carry and the jobs rest on.
+// The rules of the form checks, the JSON reading, the entry totals and the user's prefs.
 public class ProjectClassesTests
 {
 	public ProjectClassesTests()

@@ -4,7 +4,7 @@ using Facebook.Unity;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 1-3, on the objects the start builds: the loading bar, configs and notifications, and the Facebook start.</summary>
+/// <summary>The objects the start builds: the loading bar, configs and notifications, and the Facebook start.</summary>
 public class StartTests : SceneTest
 {
     [Fact]

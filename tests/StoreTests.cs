@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The store (jobs 17-20): KMStoreGUI opening, ButtonOnClick Exchange1-3 and CodeClaim, costumes.
+// The store: KMStoreGUI opening, ButtonOnClick Exchange1-3 and CodeClaim, costumes.
 public class StoreTests : SceneTest
 {
 	KMStoreGUI store;
